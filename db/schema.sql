@@ -1,0 +1,1 @@
+CREATE TABLE IF NOT EXISTS faq (faq_id INT PRIMARY KEY, question VARCHAR(200), answer VARCHAR(500));
