@@ -121,7 +121,7 @@ namespace ValdeTia
             {
                 DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration]", new object[] { 'A', json_result, model.Password, model.IMEINo, model.RegID_PushNotification, model.SchoolCode });
+                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.SchoolCode });
                 result = get_DataSet_In_JSON_Formatted(ds, "Registrations");
 
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
