@@ -20,7 +20,7 @@ start)
     dotnet build src/WebServices -v q -nologo
     pkill -f fastcgi-mono-server4 || true
     nohup fastcgi-mono-server4 --applications=/:"$PWD/src/WebServices" --socket=tcp:127.0.0.1:9000 >/tmp/fastcgi-mono.log 2>&1 &
-    if [ -f /tmp/backend-nginx.pid ]; then nginx -p "$PWD/" -c nginx/nginx.conf -s reload; else nginx -p "$PWD/" -c nginx/nginx.conf; fi
+    kill -0 "$(cat /tmp/backend-nginx.pid 2>/dev/null)" 2>/dev/null || nginx -p "$PWD/" -c nginx/nginx.conf
     echo "Serving http://127.0.0.1:8080/app_json_param.asmx"
     ;;
 *) echo "usage: ./run.sh test|start"; exit 2 ;;
