@@ -101,24 +101,30 @@ async Task Rpc(byte[] b, Tds answer)
             continue;
         }
         bool unicode = type == 0xE7 || type == 0xEF;
-        bool plp = BitConverter.ToUInt16(b, p) == 0xFFFF;
-        p += 7;
+        bool plp = BitConverter.ToUInt16(b, p) == 0xFFFF; // nvarchar(max): the value comes in chunks
+        p += 7; // max length, collation
         var text = new MemoryStream();
         bool isNull;
         if (plp)
         {
             isNull = BitConverter.ToUInt64(b, p) == ulong.MaxValue;
             p += 8;
-            for (int chunk; !isNull && (chunk = BitConverter.ToInt32(b, p)) > 0; p += chunk) text.Write(b, p += 4, chunk);
-            if (!isNull) p += 4;
+            if (!isNull)
+            {
+                for (int chunk; (chunk = BitConverter.ToInt32(b, p)) > 0; p += 4 + chunk) text.Write(b, p + 4, chunk);
+                p += 4;
+            }
         }
         else
         {
             int length = BitConverter.ToUInt16(b, p);
-            isNull = length == 0xFFFF;
             p += 2;
-            if (!isNull) text.Write(b, p, length);
-            if (!isNull) p += length;
+            isNull = length == 0xFFFF;
+            if (!isNull)
+            {
+                text.Write(b, p, length);
+                p += length;
+            }
         }
         values[name] = isNull ? null : (unicode ? Encoding.Unicode : Encoding.Latin1).GetString(text.ToArray());
     }
