@@ -134,22 +134,14 @@ async Task Rpc(byte[] b, Tds answer)
         await using var db = new MySqlConnection(mariaDb);
         await db.OpenAsync();
         bool metadata = proc.Equals("sp_procedure_params_100_managed", StringComparison.OrdinalIgnoreCase);
-        var parameters = new List<object?[]>();
         var lookup = new MySqlCommand(
             "SELECT p.PARAMETER_NAME, p.PARAMETER_MODE, p.DATA_TYPE, p.CHARACTER_MAXIMUM_LENGTH, p.NUMERIC_PRECISION, p.NUMERIC_SCALE " +
             "FROM information_schema.ROUTINES r LEFT JOIN information_schema.PARAMETERS p " +
             "ON p.SPECIFIC_SCHEMA = r.ROUTINE_SCHEMA AND p.SPECIFIC_NAME = r.SPECIFIC_NAME " +
             "WHERE r.ROUTINE_SCHEMA = DATABASE() AND r.ROUTINE_TYPE = 'PROCEDURE' AND r.ROUTINE_NAME = @name ORDER BY p.ORDINAL_POSITION", db);
         lookup.Parameters.AddWithValue("@name", metadata ? values["procedure_name"] : proc);
-        await using (var r = await lookup.ExecuteReaderAsync())
-        {
-            while (await r.ReadAsync())
-            {
-                var row = new object?[r.FieldCount];
-                for (int i = 0; i < row.Length; i++) row[i] = r.IsDBNull(i) ? null : r.GetValue(i);
-                parameters.Add(row);
-            }
-        }
+        List<object?[]> parameters;
+        await using (var r = await lookup.ExecuteReaderAsync()) parameters = await Rows(r);
         if (metadata)
         {
             // What SqlCommandBuilder.DeriveParameters reads: SQL Server's @RETURN_VALUE row first, then the parameters in order.
@@ -177,14 +169,7 @@ async Task Rpc(byte[] b, Tds answer)
             {
                 if (r.FieldCount == 0) continue;
                 var columns = Enumerable.Range(0, r.FieldCount).Select(i => (r.GetName(i), IntegerSize(r.GetFieldType(i)))).ToArray();
-                var rows = new List<object?[]>();
-                while (await r.ReadAsync())
-                {
-                    var row = new object?[r.FieldCount];
-                    for (int i = 0; i < row.Length; i++) row[i] = r.IsDBNull(i) ? null : r.GetValue(i);
-                    rows.Add(row);
-                }
-                answer.ResultSet(columns, rows);
+                answer.ResultSet(columns, await Rows(r));
             } while (await r.NextResultAsync());
         }
         answer.ReturnStatus();
@@ -194,6 +179,19 @@ async Task Rpc(byte[] b, Tds answer)
     {
         answer.Error(e.ErrorCode == MySqlErrorCode.StoredProcedureDoesNotExist ? 2812 : 50000, e.Message, proc);
     }
+}
+
+// The rows of the reader's current result set.
+static async Task<List<object?[]>> Rows(MySqlDataReader r)
+{
+    var rows = new List<object?[]>();
+    while (await r.ReadAsync())
+    {
+        var row = new object?[r.FieldCount];
+        for (int i = 0; i < row.Length; i++) row[i] = r.IsDBNull(i) ? null : r.GetValue(i);
+        rows.Add(row);
+    }
+    return rows;
 }
 
 static int IntegerSize(Type t) =>
