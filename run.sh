@@ -4,13 +4,14 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 TDS_PORT=14330 # the port of Web.config's connection strings
+wait_for() { until (exec 3<>/dev/tcp/127.0.0.1/"$1") 2>/dev/null; do sleep 0.2; done; }
 pgrep -x mariadbd >/dev/null || service mariadb start
 mysql -e "CREATE DATABASE IF NOT EXISTS busapp; CREATE USER IF NOT EXISTS busapp@localhost IDENTIFIED BY 'busapp'; GRANT ALL ON busapp.* TO busapp@localhost;"
 cat db/schema.sql db/procedures.sql | mysql busapp
 dotnet build stubs/SqlServerStandIn -o stubs/SqlServerStandIn/bin/run -v q -nologo
 pkill -f SqlServerStandIn.dll || true
 nohup dotnet stubs/SqlServerStandIn/bin/run/SqlServerStandIn.dll $TDS_PORT "Server=localhost;Database=busapp;User ID=busapp;Password=busapp" >/tmp/sqlserver-stand-in.log 2>&1 &
-until (exec 3<>/dev/tcp/127.0.0.1/$TDS_PORT) 2>/dev/null; do sleep 0.2; done
+wait_for $TDS_PORT
 case "${1:-}" in
 test)
     mysql busapp <tests/fixture.sql
@@ -20,6 +21,7 @@ start)
     dotnet build src/WebServices -v q -nologo
     pkill -f fastcgi-mono-server4 || true
     nohup fastcgi-mono-server4 --applications=/:"$PWD/src/WebServices" --socket=tcp:127.0.0.1:9000 >/tmp/fastcgi-mono.log 2>&1 &
+    wait_for 9000
     kill -0 "$(cat /tmp/backend-nginx.pid 2>/dev/null)" 2>/dev/null || nginx -p "$PWD/" -c nginx/nginx.conf
     echo "Serving http://127.0.0.1:8080/app_json_param.asmx"
     ;;
