@@ -20,8 +20,9 @@ test)
 start)
     dotnet build src/WebServices -v q -nologo
     pkill -f fastcgi-mono-server4 || true
+    while pgrep -f fastcgi-mono-server4 >/dev/null; do sleep 0.2; done # gone before the new one binds port 9000
     nohup fastcgi-mono-server4 --applications=/:"$PWD/src/WebServices" --socket=tcp:127.0.0.1:9000 >/tmp/fastcgi-mono.log 2>&1 &
-    wait_for 9000
+    until ss -tln -p | grep -q "127.0.0.1:9000 .*pid=$!,"; do sleep 0.2; done # the new one, not what the old one left behind
     kill -0 "$(cat /tmp/backend-nginx.pid 2>/dev/null)" 2>/dev/null || nginx -p "$PWD/" -c nginx/nginx.conf
     echo "Serving http://127.0.0.1:8080/app_json_param.asmx"
     ;;

@@ -1053,8 +1053,7 @@ namespace ValdeTia
         {
             json_result = json_result.Replace("ResponseMsg", "responsemsg");
             json_result = json_result.Replace("ReturnMobileNo", "returnmobileno");
-            json_result = json_result.Replace("[", "");
-            json_result = json_result.Replace("]", "");
+            json_result = json_result == "[]" ? "{}" : json_result.Substring(1, json_result.Length - 2);
 
             return json_result;
         }
@@ -1100,9 +1099,9 @@ namespace ValdeTia
             string arr = string.Empty;
             if (exMessage.Equals(""))
             {
-                arr = "{\"ErrorNo\":\"1\",\"ResponseMsg\": \"Error\",\"ReturnMobileNo\":\"" + mobileno + "\"}";
+                arr = "{\"ErrorNo\":\"1\",\"ResponseMsg\": \"Error\",\"ReturnMobileNo\":\"" + HttpUtility.JavaScriptStringEncode(mobileno) + "\"}";
             }
-            else { arr = "{\"ErrorNo\":\"1\",\"ResponseMsg\": \"" + exMessage + "\",\"ReturnMobileNo\":\"" + mobileno + "\"}"; }
+            else { System.Diagnostics.Trace.TraceError(exMessage); arr = "{\"ErrorNo\":\"1\",\"ResponseMsg\": \"Error\",\"ReturnMobileNo\":\"" + HttpUtility.JavaScriptStringEncode(mobileno) + "\"}"; }
             return arr.ToLower();
         }
 

@@ -56,15 +56,19 @@ namespace ValdeTia.Tests
         }
 
         [Fact]
-        public void One_table_of_one_row_gives_a_flat_object_and_of_several_rows_the_named_array()
+        public void One_table_of_one_row_gives_a_flat_object_of_several_rows_the_named_array_and_of_none_an_empty_object()
         {
             DataTable faq = Table(new[] { "Question" }, new object[] { "Q1" }, new object[] { "Q2" });
             JObject several = JObject.Parse(api.get_DataSet_In_JSON_Formatted(Sets(faq), "Questions"));
             JObject one = JObject.Parse(api.get_DataSet_In_JSON_Formatted(Sets(Status("5550100001")), "Password"));
+            JObject bracketed = JObject.Parse(api.get_DataSet_In_JSON_Formatted(Sets(Table(new[] { "AboutUs" }, new object[] { "Bus app [A001]" })), "AboutUs"));
+            JObject none = JObject.Parse(api.get_DataSet_In_JSON_Formatted(Sets(Table(new[] { "Title" })), "HomeWork"));
 
             Assert.Equal(new[] { "Q1", "Q2" }, several["questions"].Select(row => (string)row["Question"]));
             Assert.Equal("Success", (string)one["responsemsg"]);
             Assert.Equal("5550100001", (string)one["returnmobileno"]);
+            Assert.Equal("Bus app [A001]", (string)bracketed["AboutUs"]);
+            Assert.Empty(none);
         }
 
         [Fact]
@@ -77,6 +81,9 @@ namespace ValdeTia.Tests
             JObject error = JObject.Parse(api.errorString("", "5550100001"));
             Assert.Equal("1", (string)error["errorno"]);
             Assert.Equal("error", (string)error["responsemsg"]);
+            JObject failed = JObject.Parse(api.errorString("Could not find stored procedure 'x'", "55501\"00001"));
+            Assert.Equal("error", (string)failed["responsemsg"]);
+            Assert.Equal("55501\"00001", (string)failed["returnmobileno"]);
         }
     }
 }
