@@ -1096,12 +1096,11 @@ namespace ValdeTia
 
         public string errorString(string exMessage, string mobileno)
         {
-            string arr = string.Empty;
-            if (exMessage.Equals(""))
+            if (!exMessage.Equals(""))
             {
-                arr = "{\"ErrorNo\":\"1\",\"ResponseMsg\": \"Error\",\"ReturnMobileNo\":\"" + HttpUtility.JavaScriptStringEncode(mobileno) + "\"}";
+                System.Diagnostics.Trace.TraceError(exMessage);
             }
-            else { System.Diagnostics.Trace.TraceError(exMessage); arr = "{\"ErrorNo\":\"1\",\"ResponseMsg\": \"Error\",\"ReturnMobileNo\":\"" + HttpUtility.JavaScriptStringEncode(mobileno) + "\"}"; }
+            string arr = "{\"ErrorNo\":\"1\",\"ResponseMsg\": \"Error\",\"ReturnMobileNo\":\"" + HttpUtility.JavaScriptStringEncode(mobileno) + "\"}";
             return arr.ToLower();
         }
 
