@@ -33,7 +33,7 @@ namespace ValdeTia
                 return KeyName;
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return KeyName;
             }
@@ -46,7 +46,6 @@ namespace ValdeTia
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
 
-            string json_result = string.Empty;
             try
             {
 
@@ -81,7 +80,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
             try
             {
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
@@ -116,7 +114,6 @@ namespace ValdeTia
             string result = string.Empty;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
             try
             {
                 DataSet ds = new DataSet();
@@ -149,7 +146,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -179,7 +175,6 @@ namespace ValdeTia
         public string DoRegistrationWithOTP_V1(string jsonString)
         {
             string result = string.Empty;
-            SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
 
@@ -193,7 +188,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -228,7 +222,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -284,10 +277,8 @@ namespace ValdeTia
         public string GetMessages_JSON(string jsonString)
         {
             string result = string.Empty;
-            SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             return result;
         }
@@ -295,10 +286,8 @@ namespace ValdeTia
         public string GetMessages_Test_JSON(string jsonString)
         {
             string result = string.Empty;
-            SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             return result;
 
@@ -311,7 +300,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -319,7 +307,7 @@ namespace ValdeTia
                 DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
                 ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetAttdMessages]", new object[] { model.MobileNo, model.SchoolCode });
-                result = result = get_DataSet_In_JSON_JUSTFORMessage(ds, "Messages");
+                result = get_DataSet_In_JSON_JUSTFORMessage(ds, "Messages");
 
 
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
@@ -372,7 +360,6 @@ namespace ValdeTia
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = new Parent();
             model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -404,7 +391,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -440,7 +426,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -473,7 +458,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -501,10 +485,8 @@ namespace ValdeTia
         public string GetStudentDetails_JSON(string jsonString)
         {
             string result = string.Empty;
-            SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             return result;
         }
@@ -512,10 +494,8 @@ namespace ValdeTia
         public string GetStudentDetails_V1_JSON(string jsonString)
         {
             string result = string.Empty;
-            SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             return result;
 
@@ -524,10 +504,8 @@ namespace ValdeTia
         public string GetStudentDetails_V2_JSON(string jsonString)
         {
             string result = string.Empty;
-            SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             return result;
 
@@ -536,10 +514,8 @@ namespace ValdeTia
         public string GetStudentDetails_V3_JSON(string jsonString)
         {
             string result = string.Empty;
-            SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             return result;
 
@@ -553,7 +529,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -594,10 +569,8 @@ namespace ValdeTia
         public string GetStudentDetails_XML(string jsonString)
         {
             string result = string.Empty;
-            SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             return result;
         }
@@ -609,7 +582,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -641,7 +613,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -669,7 +640,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
             try
             {
 
@@ -705,7 +675,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -738,7 +707,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -771,7 +739,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -793,10 +760,8 @@ namespace ValdeTia
         public string SendOTPForRegistration(string jsonString)
         {
             string result = string.Empty;
-            SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             return result;
 
@@ -809,7 +774,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -863,7 +827,6 @@ namespace ValdeTia
         {
             string result = string.Empty;
             SqlConnection conn = null;
-            JavaScriptSerializer jss = new JavaScriptSerializer();
 
 
             try
@@ -893,7 +856,6 @@ namespace ValdeTia
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
             try
             {
                 DataSet ds = new DataSet();
@@ -931,7 +893,6 @@ namespace ValdeTia
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = new Parent();
             model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -966,7 +927,6 @@ namespace ValdeTia
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = new Parent();
             model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -996,7 +956,6 @@ namespace ValdeTia
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = new Parent();
             model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
@@ -1027,7 +986,6 @@ namespace ValdeTia
             JavaScriptSerializer jss = new JavaScriptSerializer();
             Parent model = new Parent();
             model = jss.Deserialize<Parent>(jsonString);
-            string json_result = string.Empty;
 
             try
             {
