@@ -20,15 +20,15 @@ namespace ValdeTia
     [System.ComponentModel.ToolboxItem(false)]
     public class app_json_param : System.Web.Services.WebService
     {
-        string GetKeyName(string SereverCode)
+        string GetKeyName(string schoolCode)
         {
             string KeyName = "Server2";
             try
             {
-                if (SereverCode.Substring(0, 1).ToUpper() == "A") { KeyName = "Server1"; }
-                else if (SereverCode.Substring(0, 1).ToUpper() == "B") { KeyName = "Server2"; }
-                else if (SereverCode.Substring(0, 1).ToUpper() == "C") { KeyName = "Server3"; }
-                else if (SereverCode.Substring(0, 1).ToUpper() == "D") { KeyName = "Server4"; }
+                if (schoolCode.Substring(0, 1).ToUpper() == "A") { KeyName = "Server1"; }
+                else if (schoolCode.Substring(0, 1).ToUpper() == "B") { KeyName = "Server2"; }
+                else if (schoolCode.Substring(0, 1).ToUpper() == "C") { KeyName = "Server3"; }
+                else if (schoolCode.Substring(0, 1).ToUpper() == "D") { KeyName = "Server4"; }
 
                 return KeyName;
 
