@@ -83,9 +83,8 @@ namespace ValdeTia
             try
             {
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                DataSet ds = new DataSet();
 
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[USP_BusApp_DoLogin]", new object[] { model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[USP_BusApp_DoLogin]", new object[] { model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.SchoolCode });
                 returnresult = get_DataSet_In_JSON_Formatted(ds, "menus");
 
 
@@ -116,9 +115,8 @@ namespace ValdeTia
             Parent model = jss.Deserialize<Parent>(jsonString);
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.SchoolCode });
                 result = get_DataSet_In_JSON_Formatted(ds, "Registrations");
 
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
@@ -149,9 +147,8 @@ namespace ValdeTia
 
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration_VerifyOTP]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.OTP, model.AppVersion, model.OsType, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration_VerifyOTP]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.OTP, model.AppVersion, model.OsType, model.SchoolCode });
                 result = get_DataSet_In_JSON_Formatted(ds, "menus");
 
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
@@ -191,9 +188,8 @@ namespace ValdeTia
 
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration_VerifyOTP_ForMenu]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.OTP, model.AppVersionNo, model.OsType, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration_VerifyOTP_ForMenu]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.OTP, model.AppVersionNo, model.OsType, model.SchoolCode });
                 result = get_DataSet_In_JSON_Formatted(ds, "Registrations");
 
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
@@ -226,9 +222,8 @@ namespace ValdeTia
             try
             {
 
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetBusDetails]", new object[] { model.MobileNo, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetBusDetails]", new object[] { model.MobileNo, model.SchoolCode });
                 result = get_DataSet_In_JSON_Formatted(ds, "BusDetails");
 
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
@@ -304,9 +299,8 @@ namespace ValdeTia
             try
             {
 
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetAttdMessages]", new object[] { model.MobileNo, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetAttdMessages]", new object[] { model.MobileNo, model.SchoolCode });
                 result = get_DataSet_In_JSON_JUSTFORMessage(ds, "Messages");
 
 
@@ -358,14 +352,12 @@ namespace ValdeTia
             string result = string.Empty;
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
-            Parent model = new Parent();
-            model = jss.Deserialize<Parent>(jsonString);
+            Parent model = jss.Deserialize<Parent>(jsonString);
 
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[USP_BusApp_GetPassword]", new object[] { model.MobileNo, model.IMEINo, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[USP_BusApp_GetPassword]", new object[] { model.MobileNo, model.IMEINo, model.SchoolCode });
                 result = get_DataSet_In_JSON_Formatted(ds, "Passwords");
 
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
@@ -395,9 +387,8 @@ namespace ValdeTia
             try
             {
 
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetRouteMap]", new object[] { model.MobileNo, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetRouteMap]", new object[] { model.MobileNo, model.SchoolCode });
 
                 result = get_DataSet_In_JSON_Formatted(ds, "RouteMapDetails");
 
@@ -429,9 +420,8 @@ namespace ValdeTia
 
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetRouteMap_V1]", new object[] { model.MobileNo, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetRouteMap_V1]", new object[] { model.MobileNo, model.SchoolCode });
 
                 result = get_DataSet_In_JSON_Formatted(ds, "RouteMapDetails");
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
@@ -461,9 +451,8 @@ namespace ValdeTia
 
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_SchoolDetails]", new object[] { model.MobileNo, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_SchoolDetails]", new object[] { model.MobileNo, model.SchoolCode });
                 result = get_DataSet_In_JSON_Formatted(ds, "SchoolDetails");
 
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
@@ -585,9 +574,8 @@ namespace ValdeTia
 
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[USP_BusApp_GetSchoolAttd]", new object[] { model.MobileNo, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[USP_BusApp_GetSchoolAttd]", new object[] { model.MobileNo, model.SchoolCode });
                 result = get_DataSet_In_JSON_Formatted(ds, "SchoolAttendance");
 
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
@@ -643,10 +631,9 @@ namespace ValdeTia
             try
             {
 
-                DataSet ds = new DataSet();
 
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[USP_BusApp_GetUserInfo]", new object[] { model.MobileNo, model.IMEINo, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[USP_BusApp_GetUserInfo]", new object[] { model.MobileNo, model.IMEINo, model.SchoolCode });
 
 
                 result = get_DataSet_In_JSON_Formatted(ds, "UserInfo");
@@ -679,9 +666,8 @@ namespace ValdeTia
             try
             {
 
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration_SendOTP]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.AppVersionNo, model.OsType, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration_SendOTP]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.AppVersionNo, model.OsType, model.SchoolCode });
                 result = get_DataSet_In_JSON_Formatted(ds, "OTPForRegistration");
 
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
@@ -711,9 +697,8 @@ namespace ValdeTia
             try
             {
 
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration_SendOTP]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.AppVersionNo, model.OsType, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration_SendOTP]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.AppVersionNo, model.OsType, model.SchoolCode });
                 result = get_DataSet_In_JSON_Formatted(ds, "OTPForRegistration");
 
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
@@ -777,9 +762,8 @@ namespace ValdeTia
 
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration_SendOTP]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.AppVersion, model.OsType, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Registration_SendOTP]", new object[] { 'A', model.MobileNo, model.Password, model.IMEINo, model.RegID_PushNotification, model.AppVersion, model.OsType, model.SchoolCode });
                 result = get_DataSet_In_JSON_Formatted(ds, "OTP_Registration");
 
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
@@ -809,9 +793,8 @@ namespace ValdeTia
                 string result = string.Empty;
                 result = errorString("", mydata);
                 conn = SqlHelper.OpenConnection("1");
-                DataSet ds = new DataSet();
 
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_MessageTest]");
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_MessageTest]");
                 result = get_DataSet_In_JSON_JUSTFORMessage(ds, "Messages");
                 return result;
 
@@ -831,9 +814,8 @@ namespace ValdeTia
 
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection("SERVER3");
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetAboutUs]");
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetAboutUs]");
                 result = get_DataSet_In_JSON_Formatted(ds, "AboutUs_Details");
 
 
@@ -858,9 +840,8 @@ namespace ValdeTia
             Parent model = jss.Deserialize<Parent>(jsonString);
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetTransportInfo]", new object[] { model.MobileNo, model.SchoolCode });
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GetTransportInfo]", new object[] { model.MobileNo, model.SchoolCode });
                 result = get_DataSet_In_JSON_Formatted(ds, "TransportInfo");
                 if (!Check_ReturnMobile_IsEqual(ds, model.MobileNo))
                 {
@@ -891,14 +872,12 @@ namespace ValdeTia
             string result = string.Empty;
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
-            Parent model = new Parent();
-            model = jss.Deserialize<Parent>(jsonString);
+            Parent model = jss.Deserialize<Parent>(jsonString);
 
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[USP_BusApp_ChangePassword]",
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[USP_BusApp_ChangePassword]",
                     new object[] { model.MobileNo, model.IMEINo, model.SchoolCode, model.OldPassword, model.NewPassword });
                 result = get_DataSet_In_JSON_Formatted(ds, "Password");
                 return result;
@@ -925,14 +904,12 @@ namespace ValdeTia
             string result = string.Empty;
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
-            Parent model = new Parent();
-            model = jss.Deserialize<Parent>(jsonString);
+            Parent model = jss.Deserialize<Parent>(jsonString);
 
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_StaffApp_Get_ACDYearID]",
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_StaffApp_Get_ACDYearID]",
                     new object[] {  model.MobileNo, model.SchoolCode, model.RegID });
                 result = get_DataSet_In_JSON_Formatted(ds, "ACDYear");
                 return result;
@@ -954,14 +931,12 @@ namespace ValdeTia
             string result = string.Empty;
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
-            Parent model = new Parent();
-            model = jss.Deserialize<Parent>(jsonString);
+            Parent model = jss.Deserialize<Parent>(jsonString);
 
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Get_HomeWork]",
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_Get_HomeWork]",
                     new object[] { model.MobileNo, model.SchoolCode, model.homework.DT, model.RegID, model.ACDYEARID});
 
                 result = get_DataSet_In_JSON_Formatted(ds, "HomeWork");
@@ -984,14 +959,12 @@ namespace ValdeTia
             string result = string.Empty;
             SqlConnection conn = null;
             JavaScriptSerializer jss = new JavaScriptSerializer();
-            Parent model = new Parent();
-            model = jss.Deserialize<Parent>(jsonString);
+            Parent model = jss.Deserialize<Parent>(jsonString);
 
             try
             {
-                DataSet ds = new DataSet();
                 conn = SqlHelper.OpenConnection(GetKeyName(model.SchoolCode));
-                ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GET_ClassWork]",
+                DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_GET_ClassWork]",
                     new object[] { model.MobileNo, model.SchoolCode, model.classwork.DT, model.RegID, model.ACDYEARID });
 
                 result = get_DataSet_In_JSON_Formatted(ds, "ClassWork");
