@@ -996,9 +996,9 @@ namespace ValdeTia
             if (ds.Tables.Count > 1)
             {
                 JsonSerializerSettings oSetting = new JsonSerializerSettings();
-                CustomDataSetConverter tt = new CustomDataSetConverter();
-                tt.arrayname = arrayName;
-                oSetting.Converters.Add(tt);
+                CustomDataSetConverter converter = new CustomDataSetConverter();
+                converter.arrayname = arrayName;
+                oSetting.Converters.Add(converter);
                 oSetting.Formatting = Newtonsoft.Json.Formatting.Indented;
                 jsonResult = JsonConvert.SerializeObject(ds, oSetting);
                 jsonResult = jsonResult.Replace("responsemsg", "responsemsg");
@@ -1122,9 +1122,9 @@ namespace ValdeTia
             if (ds.Tables.Count > 1)
             {
                 JsonSerializerSettings oSetting = new JsonSerializerSettings();
-                DataSet_To_JSON myCust = new DataSet_To_JSON();
-                myCust.arrayname = arrayName;
-                oSetting.Converters.Add(myCust);
+                DataSet_To_JSON converter = new DataSet_To_JSON();
+                converter.arrayname = arrayName;
+                oSetting.Converters.Add(converter);
                 oSetting.Formatting = Newtonsoft.Json.Formatting.Indented;
                 jsonResult = JsonConvert.SerializeObject(ds, oSetting);
                 jsonResult = jsonResult.Replace("ResponseMsg", "responsemsg");

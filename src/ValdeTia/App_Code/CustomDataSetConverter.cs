@@ -51,12 +51,12 @@ namespace ValdeTia
             // Loop through detail rows
             foreach (DataRow row in detailsdt.Rows)
             {
-                JObject empobject = new JObject();
+                JObject detailobject = new JObject();
                 foreach (DataColumn column in detailsdt.Columns)
                 {
-                    empobject.Add(column.Caption.ToLower(), row[column].ToString());
+                    detailobject.Add(column.Caption.ToLower(), row[column].ToString());
                 }
-                details.Add(empobject);
+                details.Add(detailobject);
             }
 
             jobject.Add(arrayname, details);

@@ -73,23 +73,23 @@ namespace ValdeTia
             }
 
             // To return an array of records to be saved in the array provided in the json object props
-            JArray srray = new JArray();
+            JArray schoolarray = new JArray();
             DataTable schooldt = dataSet.Tables[3];
 
             // Loop through School rows
             foreach (DataRow row in schooldt.Rows)
             {
-                JObject SchooJsonObject = new JObject();
+                JObject schoolobject = new JObject();
                 foreach (DataColumn column in schooldt.Columns)
                 {
-                    SchooJsonObject.Add(column.Caption.ToLower(), row[column].ToString());
+                    schoolobject.Add(column.Caption.ToLower(), row[column].ToString());
                 }
-                srray.Add(SchooJsonObject);
+                schoolarray.Add(schoolobject);
             }
 
             jobject.Add("circular_msgs", cirarray);
             jobject.Add("bus_msgs", busarray);
-            jobject.Add("school_msgs", srray);
+            jobject.Add("school_msgs", schoolarray);
 
             jobject.WriteTo(writer);
         }
