@@ -1,14 +1,12 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using System.Linq;
 using System.Web;
 using System.Web.Services;
 using Helper;
 using Newtonsoft.Json;
 using AppHelper;
 using System.Web.Script.Serialization;
-using System.Net.NetworkInformation;
 
 namespace ValdeTia
 {

@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using System.Linq;
-using System.Web;
 using System.Data;
 using Newtonsoft.Json.Linq;
 
