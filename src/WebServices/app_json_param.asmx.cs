@@ -1009,13 +1009,13 @@ namespace ValdeTia
                 if (ds.Tables[0].Rows.Count > 1)
                 {
                     CommonFunctions objCommonFunction = new CommonFunctions();
-                    jsonResult = objCommonFunction.SearilizeToJSon(ds.Tables[0]);
+                    jsonResult = objCommonFunction.SerializeToJson(ds.Tables[0]);
                     jsonResult = "{\"" + arrayName + "\":" + jsonResult + "}";
                 }
                 else
                 {
                     CommonFunctions objCommonFunction = new CommonFunctions();
-                    jsonResult = objCommonFunction.SearilizeToJSon(ds.Tables[0]);
+                    jsonResult = objCommonFunction.SerializeToJson(ds.Tables[0]);
 
                     jsonResult = Format_JSON_String(jsonResult);
                 }
@@ -1133,13 +1133,13 @@ namespace ValdeTia
                 if (ds.Tables[0].Rows.Count > 1)
                 {
                     CommonFunctions objCommonFunction = new CommonFunctions();
-                    jsonResult = objCommonFunction.SearilizeToJSon(ds.Tables[0]);
+                    jsonResult = objCommonFunction.SerializeToJson(ds.Tables[0]);
                     jsonResult = "{\"" + arrayName + "\":" + jsonResult + "}";
                 }
                 else
                 {
                     CommonFunctions objCommonFunction = new CommonFunctions();
-                    jsonResult = objCommonFunction.SearilizeToJSon(ds.Tables[0]);
+                    jsonResult = objCommonFunction.SerializeToJson(ds.Tables[0]);
 
                     jsonResult = Format_JSON_String(jsonResult);
                 }

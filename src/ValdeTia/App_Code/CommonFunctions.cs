@@ -11,7 +11,7 @@ namespace AppHelper
         /// <summary>
         /// Writes the table as a JSON array of row objects, column name to value
         /// </summary>
-        public string SearilizeToJSon(DataTable dt)
+        public string SerializeToJson(DataTable dt)
         {
             return JsonConvert.SerializeObject(dt);
         }
