@@ -784,12 +784,12 @@ namespace ValdeTia
         public string TestWebMethod(string jsonString)
         {
             SqlConnection conn = null;
-            string mydata = "5550100000";
+            string mobileNo = "5550100000";
 
             try
             {
                 string result = string.Empty;
-                result = errorString("", mydata);
+                result = errorString("", mobileNo);
                 conn = SqlHelper.OpenConnection("1");
 
                 DataSet ds = SqlHelper.ExecuteDataset(conn, null, "[dbo].[usp_BusApp_MessageTest]");
@@ -799,7 +799,7 @@ namespace ValdeTia
             }
             catch (Exception ex)
             {
-                return errorString(ex.Message.ToString(), mydata);
+                return errorString(ex.Message.ToString(), mobileNo);
             }
         }
 
@@ -1029,8 +1029,8 @@ namespace ValdeTia
             {
                 System.Diagnostics.Trace.TraceError(exMessage);
             }
-            string arr = "{\"ErrorNo\":\"1\",\"ResponseMsg\": \"Error\",\"ReturnMobileNo\":\"" + HttpUtility.JavaScriptStringEncode(mobileno) + "\"}";
-            return arr.ToLower();
+            string errorJson = "{\"ErrorNo\":\"1\",\"ResponseMsg\": \"Error\",\"ReturnMobileNo\":\"" + HttpUtility.JavaScriptStringEncode(mobileno) + "\"}";
+            return errorJson.ToLower();
         }
 
         public class Parent
