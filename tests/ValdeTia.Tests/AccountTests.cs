@@ -1,14 +1,14 @@
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
-using static ValdeTia.Tests.Jobs;
+using static ValdeTia.Tests.AppCalls;
 
 namespace ValdeTia.Tests
 {
     /// <summary>
     /// Registration, login, device, password, user info, packages and payment; each test has its own parent
     /// </summary>
-    public class AccountJobTests
+    public class AccountTests
     {
         static object Login(string mobile, string password, string device)
         {
@@ -26,7 +26,7 @@ namespace ValdeTia.Tests
         }
 
         [Fact]
-        public void Each_OTP_sending_job_keeps_a_new_OTP_for_a_mobile_on_the_school_records()
+        public void Each_OTP_sending_method_keeps_a_new_OTP_for_a_mobile_on_the_school_records()
         {
             var model = Registration("5550100005", null);
             Assert.Equal("OTP sent", (string)Call(Api.SendOTPForRegistration_V1, model)["responsemsg"]);

@@ -1,14 +1,14 @@
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
-using static ValdeTia.Tests.Jobs;
+using static ValdeTia.Tests.AppCalls;
 
 namespace ValdeTia.Tests
 {
     /// <summary>
     /// Student, bus, route, school, attendance, messages and the school's pages, for parent 5550100001 and his two children
     /// </summary>
-    public class InformationJobTests
+    public class InformationTests
     {
         static readonly object Parent = new { MobileNo = "5550100001", AppVersion = "1.0", SchoolCode = "A001" };
 

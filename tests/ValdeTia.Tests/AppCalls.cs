@@ -9,7 +9,7 @@ namespace ValdeTia.Tests
     /// <summary>
     /// Calls the web methods as the app does, on the rows of tests/fixture.sql
     /// </summary>
-    static class Jobs
+    static class AppCalls
     {
         public static readonly app_json_param Api = new app_json_param();
 
